@@ -99,15 +99,15 @@ namespace xbrief
                     if (line.StartsWith("BRIEFING RECORD"))
                         stamp = line;
 
-                    // A section is stored only when the next header line arrives. The first store
-                    // puts the empty key with null rows. The last section of the file is never
-                    // stored because no header follows it.
+                    // A section is stored when the next header line arrives, the last one after the
+                    // loop. The first store puts the empty key with null rows.
                     sections[key] = rows;
 
                     key = line;
                     rows = new List<string[]>();
                 }
             }
+            sections[key] = rows;
 
             String html = "<html><head><title>Falcon BMS Mission Briefing</title>\n";
             html += " <link rel=\"stylesheet\" href=\"style.css\" type=\"text/css\" media=\"screen\" />\n";
@@ -186,7 +186,7 @@ namespace xbrief
                         label = "#" + (j + 1) + " " + package.Flights[i].Elements[j].Pilot;
                         // Builds the slot number from the flight and element index. For example,
                         // flight 2, element 3 gives "23" and is followed by flight_sortie[1][2],
-                        // "77Y".
+                        // "76Y".
                         pilot = (i + 1) + "" + (j + 1) + "    (" + flight_sortie[i][j] + ")";
                     }
 
