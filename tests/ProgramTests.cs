@@ -73,6 +73,19 @@ namespace xbrief.Tests
         }
 
         [Fact]
+        public void PageLinksStyleAndIconThatShipBesideIt()
+        {
+            String page;
+            Run(out page, Sample("briefing.txt"));
+            String src = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src");
+            foreach (Match link in Regex.Matches(page, "href=\"([^\"]*)\""))
+                Assert.True(File.Exists(Path.Combine(src, link.Groups[1].Value)), link.Groups[1].Value);
+            String css = File.ReadAllText(Path.Combine(src, "style.css"));
+            Assert.Contains(".ownflight", css);
+            Assert.Contains(".ownroster", css);
+        }
+
+        [Fact]
         public void TargetSteerpointsFromCallsignIni()
         {
             String page;
