@@ -150,8 +150,8 @@ namespace xbrief
             html += "<tr><th class=\"title\" colspan=\"5\">Package #" + package.Id + "</th></tr>\n";
             html += "<tr class=\"header\" ><th width=\"12%\">Callsign:</th><th width=\"22%\">Flt #:</th><th width=\"22%\">Role:</th><th width=\"22%\">Aircraft:</th><th width=\"22%\">VHF:</th></tr>\n";
 
-            // flight_ifcn and flight_sortie have five rows each, so a package with more than five
-            // flights indexes past their ends.
+            // flight_ifcn and flight_sortie have five rows each. Flights past the fifth get no VHF
+            // preset and no slot channel.
             String[] flight_ifcn = { "VHF #15", "VHF #16", "VHF #17", "VHF #18", "VHF #19" };
 
             String[][] flight_sortie = {
@@ -187,7 +187,7 @@ namespace xbrief
                         // Builds the slot number from the flight and element index. For example,
                         // flight 2, element 3 gives "23" and is followed by flight_sortie[1][2],
                         // "76Y".
-                        pilot = (i + 1) + "" + (j + 1) + "    (" + flight_sortie[i][j] + ")";
+                        pilot = (i + 1) + "" + (j + 1) + (i < flight_sortie.Length ? "    (" + flight_sortie[i][j] + ")" : "");
                     }
 
                     p_roster[j] = (label);
@@ -210,7 +210,7 @@ namespace xbrief
                 html += "<td>" + p_callsign[1] + "</td>";
                 html += "<td>" + p_callsign[2] + "</td>";
                 html += "<td>" + p_callsign[3] + "</td>";
-                html += "<td>" + flight_ifcn[i] + " </td>";
+                html += "<td>" + (i < flight_ifcn.Length ? flight_ifcn[i] : "") + " </td>";
                 html += "</tr>\n";
 
                 html += "<tr" + style_flight + ">";

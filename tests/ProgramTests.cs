@@ -70,6 +70,16 @@ namespace xbrief.Tests
             Assert.Contains("<tr class=\"even\"><td>Wind</td><td>270/10</td><td>280/25</td><td>270/10</td></tr>", page);
             Assert.Contains("<th class=\"stamp\">BRIEFING RECORD 2026-12-14 06:00</th>", page);
             Assert.DoesNotContain("Target Steerpoints", page);
+
+            // Flights past the fifth have no VHF preset or slot channel to show.
+            String text = File.ReadAllText(Sample("briefing.txt"));
+            for (int k = 6; k >= 3; k--)
+                text = text.Replace("\tViper1\tMaverick\tGoose\n", "\tViper1\tMaverick\tGoose\n\tFlight" + k + "\tPilot" + k + "\n")
+                    .Replace("\tMk-84\tTOT 08:30\n", "\tMk-84\tTOT 08:30\n\tFlight" + k + "\t40" + k + "\tCAP\t2 F-16C\n\tSupport\tPush\tAIM-9\tTOT\n");
+            Assert.Equal(0, Run(out page, Temp(text)));
+            Assert.Contains("<td>Flight5</td><td>405</td><td>CAP</td><td>2 F-16C</td><td>VHF #19 </td>", page);
+            Assert.Contains("<td>Flight6</td><td>406</td><td>CAP</td><td>2 F-16C</td><td> </td>", page);
+            Assert.Contains("<td></td><td>61</td><td></td>", page);
         }
 
         [Fact]
