@@ -1,4 +1,3 @@
-#pragma warning disable 0162
 using System;
 using System.IO;
 using System.Globalization;
