@@ -149,11 +149,11 @@ namespace xbrief
             html += "<tr><th class=\"title\" colspan=\"5\">Package #" + package.Id + "</th></tr>\n";
             html += "<tr class=\"header\" ><th width=\"12%\">Callsign:</th><th width=\"22%\">Flt #:</th><th width=\"22%\">Role:</th><th width=\"22%\">Aircraft:</th><th width=\"22%\">VHF:</th></tr>\n";
 
-            // flight_ifcn and flight_sortie have five rows each. Flights past the fifth get no VHF
+            // flight_vhf and flight_tacan have five rows each. Flights past the fifth get no VHF
             // preset and no slot channel.
-            String[] flight_ifcn = { "VHF #15", "VHF #16", "VHF #17", "VHF #18", "VHF #19" };
+            String[] flight_vhf = { "VHF #15", "VHF #16", "VHF #17", "VHF #18", "VHF #19" };
 
-            String[][] flight_sortie = {
+            String[][] flight_tacan = {
                 new String[] { "12Y", "22Y", "75Y", "85Y" },
                 new String[] { "13Y", "23Y", "76Y", "86Y" },
                 new String[] { "14Y", "24Y", "77Y", "87Y" },
@@ -170,12 +170,12 @@ namespace xbrief
             {
                 var p_callsign = packages[i * 2];
                 var p_label = packages[i * 2 + 1];
-                var p_pilots = new String[4];
+                var p_slots = new String[4];
                 var p_roster = new String[4];
 
                 for (int j = 0; j < 4; j++) { 
                     String label = "";
-                    String pilot = "";
+                    String slot = "";
 
                     // Slots past the flight's element count stay empty strings, so all four
                     // columns are always written. Roster flight i is paired with package flight i
@@ -184,13 +184,13 @@ namespace xbrief
                     {
                         label = "#" + (j + 1) + " " + package.Flights[i].Elements[j].Pilot;
                         // Builds the slot number from the flight and element index. For example,
-                        // flight 2, element 3 gives "23" and is followed by flight_sortie[1][2],
+                        // flight 2, element 3 gives "23" and is followed by flight_tacan[1][2],
                         // "76Y".
-                        pilot = (i + 1) + "" + (j + 1) + (i < flight_sortie.Length ? "    (" + flight_sortie[i][j] + ")" : "");
+                        slot = (i + 1) + "" + (j + 1) + (i < flight_tacan.Length ? "    (" + flight_tacan[i][j] + ")" : "");
                     }
 
-                    p_roster[j] = (label);
-                    p_pilots[j] = (pilot);
+                    p_roster[j] = label;
+                    p_slots[j] = slot;
                 }
 
                 String style_flight = "";
@@ -209,7 +209,7 @@ namespace xbrief
                 html += "<td>" + p_callsign[1] + "</td>";
                 html += "<td>" + p_callsign[2] + "</td>";
                 html += "<td>" + p_callsign[3] + "</td>";
-                html += "<td>" + (i < flight_ifcn.Length ? flight_ifcn[i] : "") + " </td>";
+                html += "<td>" + (i < flight_vhf.Length ? flight_vhf[i] : "") + " </td>";
                 html += "</tr>\n";
 
                 html += "<tr" + style_flight + ">";
@@ -233,10 +233,10 @@ namespace xbrief
 
                 html += "<tr" + style_flight + ">";
                 html += "<td></td>";
-                html += "<td>" + p_pilots[0] + "</td>";
-                html += "<td>" + p_pilots[1] + "</td>";
-                html += "<td>" + p_pilots[2] + "</td>";
-                html += "<td>" + p_pilots[3] + " </td>";
+                html += "<td>" + p_slots[0] + "</td>";
+                html += "<td>" + p_slots[1] + "</td>";
+                html += "<td>" + p_slots[2] + "</td>";
+                html += "<td>" + p_slots[3] + " </td>";
                 html += "</tr>\n";
             }
 
@@ -406,11 +406,11 @@ namespace xbrief
                 html += "<tr><th class=\"title\" colspan=\"4\">Weather</th></tr>\n";
                 html += "<tr class=\"header\" ><th>Conditions @</th><th>Take Off:</th><th>Target Area:</th><th>Landing:</th></tr>\n";
 
-                var wheather = sections["Weather:"];
-                wheather.RemoveAt(0);
+                var weather = sections["Weather:"];
+                weather.RemoveAt(0);
 
                 int count = 0;
-                foreach (String[] row in wheather)
+                foreach (String[] row in weather)
                 {
                     String style;
                     if (count % 2 == 0)
