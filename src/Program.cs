@@ -161,15 +161,15 @@ namespace xbrief
                 new String[] { "16Y", "26Y", "79Y", "89Y" }
             };
 
-            var packages = sections["Package Elements: \tx  = Primary Flight"];
-            packages.RemoveAt(0);
+            var package_elements = sections["Package Elements: \tx  = Primary Flight"];
+            package_elements.RemoveAt(0);
 
             // Package Elements uses two rows per flight: the callsign row, then the label row. An
             // odd trailing row is ignored by the integer division.
-            for (int i = 0; i < packages.Count / 2; i++)
+            for (int i = 0; i < package_elements.Count / 2; i++)
             {
-                var p_callsign = packages[i * 2];
-                var p_label = packages[i * 2 + 1];
+                var p_callsign = package_elements[i * 2];
+                var p_label = package_elements[i * 2 + 1];
                 var p_slots = new String[4];
                 var p_roster = new String[4];
 
@@ -283,10 +283,10 @@ namespace xbrief
                 var waypoints = sections["Steerpoints:"];
                 waypoints.RemoveAt(0);
 
-                // With a single steerpoint the loop never runs, so time[0] stays null and the cell
+                // With a single steerpoint the loop never runs, so marks[0] stays null and the cell
                 // is empty. With no steerpoints the index -1 throws.
                 double[] alt = new double[waypoints.Count];
-                String[] time = new string[waypoints.Count];
+                String[] marks = new string[waypoints.Count];
 
                 // Altitudes are built backwards from the last steerpoint, which is fixed at 1500.
                 alt[waypoints.Count - 1] = 1500.0;
@@ -304,10 +304,10 @@ namespace xbrief
                     alt[i] = alt[i + 1] + (wd * ra);
                     // The mark is rounded to hundreds with "00" appended. For example, 1700 / 100
                     // = 17, written "1700". A zero-distance leg writes "--" on both of its ends.
-                    time[i] = wd > 0 ? (alt[i] / 100.0).ToString("F0") + "00" : "--";
+                    marks[i] = wd > 0 ? (alt[i] / 100.0).ToString("F0") + "00" : "--";
                     // Each pass also rewrites the next point's mark, so a point's final mark
                     // depends on the distance of its incoming leg.
-                    time[i + 1] = wd > 0 ? (alt[i + 1] / 100.0).ToString("F0") + "00" : "--";
+                    marks[i + 1] = wd > 0 ? (alt[i + 1] / 100.0).ToString("F0") + "00" : "--";
                 }
 
                 html += "<div class=\"section\">\n";
@@ -340,7 +340,7 @@ namespace xbrief
                     html += "<td>" + row[8] + "</td>";
                     // The Min Fuel column shows the estimated altitude mark rather than column 9
                     // of the row.
-                    html += "<td style=\"text-align:center\">" + time[count] + "</td>";
+                    html += "<td style=\"text-align:center\">" + marks[count] + "</td>";
                     html += "</tr>\n";
 
                     count++;
